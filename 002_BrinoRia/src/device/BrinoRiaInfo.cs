@@ -1,0 +1,718 @@
+namespace BrinoRia.device
+{
+	using CardReader;
+	using BrinoRia.command;
+	using BrinoRia.data;
+	using BrinoRia.tools;
+	using BrinoRia.Tools;
+	using Alvirio.Tools;
+	using System;
+	using System.Collections.Generic;
+	using System.Net;
+	using System.Net.Sockets;
+	using System.Threading;
+
+	public class BrinoRiaInfo : IDisposable
+	{
+		private bool _ActiveReceiveFlag;
+		private bool _ActiveResult;
+		private bool _InitReceiveFlag;
+		private bool _InitResult;
+		private bool pointFlag;
+		private bool pointResult;
+		private int rowIndex;
+		private Socket _ServerSocket;
+		private IPEndPoint _ServerIPEndPoint;
+		private int _Port;
+		public string SerialNo;
+		private byte[] _MAC;
+		private int _ctype;
+		private int _comPort;
+		private DevPara _DDevPara;
+		private FileData dFileData;
+		private BrinoRia.data.DataPointer dPointer;
+		private Thread RevTask;
+		private bool disposed;
+		private bool ActiveReceiveFlag
+		{
+			get
+			{
+				return this._ActiveReceiveFlag;
+			}
+			set
+			{
+				this._ActiveReceiveFlag = value;
+			}
+		}
+		private bool ActiveResult
+		{
+			get
+			{
+				return this._ActiveResult;
+			}
+			set
+			{
+				this._ActiveResult = value;
+			}
+		}
+		public bool SetModeFlag { get; set; }
+		private bool InitReceiveFlag
+		{
+			get
+			{
+				return this._InitReceiveFlag;
+			}
+			set
+			{
+				this._InitReceiveFlag = value;
+			}
+		}
+		private bool InitResult
+		{
+			get
+			{
+				return this._InitResult;
+			}
+			set
+			{
+				this._InitResult = value;
+			}
+		}
+		public bool PointFlag
+		{
+			get
+			{
+				return this.pointFlag;
+			}
+			set
+			{
+				this.pointFlag = value;
+			}
+		}
+		public bool PointResult
+		{
+			get
+			{
+				return this.pointResult;
+			}
+			set
+			{
+				this.pointResult = value;
+			}
+		}
+		public int RowIndex
+		{
+			get
+			{
+				return this.rowIndex;
+			}
+			set
+			{
+				this.rowIndex = value;
+			}
+		}
+		private byte[] MAC
+		{
+			get
+			{
+				return this._MAC;
+			}
+			set
+			{
+				this._MAC = value;
+			}
+		}
+		public string SMAC
+		{
+			get
+			{
+				return ArrayHelper.ArrayToMAC(this.MAC);
+			}
+		}
+		public DevPara DDevPara
+		{
+			get
+			{
+				return this._DDevPara;
+			}
+			set
+			{
+				this._DDevPara = value;
+			}
+		}
+		public FileData DFileData
+		{
+			get
+			{
+				return this.dFileData;
+			}
+			set
+			{
+				this.dFileData = value;
+			}
+		}
+		public BrinoRia.data.DataPointer DPointer
+		{
+			get
+			{
+				return this.dPointer;
+			}
+			set
+			{
+				this.dPointer = value;
+			}
+		}
+		public int ComPort
+		{
+			get
+			{
+				return this._comPort;
+			}
+			set
+			{
+				this._comPort = value;
+			}
+		}
+		public BrinoRiaInfo(string _serial, string mac, int ctype, int comPort)
+		{
+			this._ServerSocket = null;
+			this._ServerIPEndPoint = null;
+			this._Port = 9530;
+			this.SerialNo = string.Empty;
+			this._ctype = 0;
+			this._comPort = 0;
+			this.RevTask = null;
+			this.disposed = false;
+			this.MAC = ArrayHelper.MacToHexArray(mac);
+			this.SerialNo = _serial;
+			this._ctype = ctype;
+			this._comPort = comPort;
+		}
+		public BrinoRiaInfo(string _serial, string mac)
+		{
+			this._ServerSocket = null;
+			this._ServerIPEndPoint = null;
+			this._Port = 9530;
+			this.SerialNo = string.Empty;
+			this._ctype = 0;
+			this._comPort = 0;
+			this.RevTask = null;
+			this.disposed = false;
+			this.MAC = ArrayHelper.MacToHexArray(mac);
+			this.SerialNo = _serial;
+		}
+		public BrinoRiaInfo(DevPara para)
+		{
+			this._ServerSocket = null;
+			this._ServerIPEndPoint = null;
+			this._Port = 9530;
+			this.SerialNo = string.Empty;
+			this._ctype = 0;
+			this._comPort = 0;
+			this.RevTask = null;
+			this.disposed = false;
+			this.MAC = ArrayHelper.MacToHexArray(para.Mac);
+			this.DDevPara = para;
+		}
+		public BrinoRiaInfo(DevPara para, int ctype, int comPort)
+		{
+			this._ServerSocket = null;
+			this._ServerIPEndPoint = null;
+			this._Port = 9530;
+			this.SerialNo = string.Empty;
+			this._ctype = 0;
+			this._comPort = 0;
+			this.RevTask = null;
+			this.disposed = false;
+			this.MAC = ArrayHelper.MacToHexArray(para.Mac);
+			this.DDevPara = para;
+			this._ctype = ctype;
+			this._comPort = comPort;
+		}
+		private void SendMessage(Command command, byte[] CommPass, object obj = null)
+		{
+			byte[] array = this.Organize(command, CommPass, obj);
+			if (array != null)
+			{
+				try
+				{
+					byte[] message;
+					if (this._ctype == 0)
+					{
+						message = TcpDataHelper.Instend().SendMessage(array, null);
+					}
+					else
+					{
+						CommandSender instance = CommandSender.GetInstance(this._comPort);
+						message = instance.Send(array);
+					}
+					this.DividedIntoPackets(message);
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+		private void DividedIntoPackets(byte[] data)
+		{
+			List<Packets> list = new List<Packets>();
+			try
+			{
+				this.ArrayToPacketList(list, data);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("分包错误:" + ex.Message);
+			}
+			try
+			{
+				foreach (Packets current in list)
+				{
+					this.Analyze(current);
+				}
+			}
+			catch (Exception ex2)
+			{
+				Console.WriteLine("处理数据包时出错:" + ex2.Message);
+			}
+		}
+		private void ArrayToPacketList(List<Packets> packetList, byte[] data)
+		{
+			int num = this.FirstHeaderOf(data);
+			if (num == -1)
+			{
+				Console.WriteLine("\r\n----------------------接收的数据包错误:找不到第一个包头位置！---------------------");
+				return;
+			}
+			int num2 = data.Length;
+			byte[] sourseArray = ArrayHelper.SubByte(data, num + 11, num2 - num - 11);
+			int num3 = this.FirstHeaderOf(sourseArray);
+			if (num3 == -1)
+			{
+				byte[] array = ArrayHelper.SubByte(data, num, num2 - num);
+				Packets packets = DES.DecryptPacket(array);
+				if (packets.CheckCRC32())
+				{
+					packetList.Add(packets);
+					return;
+				}
+				Console.WriteLine("\r\n----------------------校验不通过!-------------------------");
+				return;
+			}
+			else
+			{
+				byte[] array2 = ArrayHelper.SubByte(data, num, num3 - num);
+				Packets packets2 = DES.DecryptPacket(array2);
+				if (packets2.CheckCRC32())
+				{
+					packetList.Add(packets2);
+				}
+				else
+				{
+					Console.WriteLine("\r\n----------------------校验不通过!-------------------------");
+				}
+				data = ArrayHelper.SubByte(data, num3, num2 - num3);
+				this.ArrayToPacketList(packetList, data);
+				return;
+			}
+		}
+		private int FirstHeaderOf(byte[] sourseArray)
+		{
+			byte[] array = new byte[]
+			{
+				72,
+				80,
+				84,
+				207,
+				251,
+				183,
+				209,
+				201,
+				207,
+				208,
+				208
+			};
+			if (sourseArray.Length < 11)
+			{
+				return -1;
+			}
+			for (int i = 0; i < sourseArray.Length - 11; i++)
+			{
+				for (int j = 0; j < 11; j++)
+				{
+					if (sourseArray[i + j] != array[j])
+					{
+						break;
+					}
+					if (j == 10)
+					{
+						return i;
+					}
+				}
+			}
+			return -1;
+		}
+		public BrinoRia.data.DataPointer GetPointer()
+		{
+			this.DPointer = null;
+			this.SendMessage(Command.GetPointer, new byte[4], null);
+			for (int i = 50; i > 0; i--)
+			{
+				if (this.DPointer != null)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.DPointer;
+		}
+		public bool SetPointer(uint pointer1, uint pointer2)
+		{
+			this.DPointer = new BrinoRia.data.DataPointer(pointer1, pointer2);
+			this.PointFlag = false;
+			this.PointResult = false;
+			this.SendMessage(Command.SetPointer, new byte[4], null);
+			for (int i = 50; i > 0; i--)
+			{
+				if (this.PointFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.PointResult;
+		}
+		public bool QueryPoint()
+		{
+			this.PointFlag = false;
+			this.PointResult = false;
+			this.SendMessage(Command.QueryPointer, new byte[4], null);
+			for (int i = 50; i > 0; i--)
+			{
+				if (this.PointFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.PointResult;
+		}
+		public bool Active()
+		{
+			this.ActiveResult = false;
+			this.ActiveReceiveFlag = false;
+			this.SendMessage(Command.ActiveDev, new byte[4], null);
+			for (int i = 100; i > 0; i--)
+			{
+				if (this.ActiveReceiveFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.ActiveResult;
+		}
+		public bool Init()
+		{
+			this.InitResult = false;
+			this.InitReceiveFlag = false;
+			this.SendMessage(Command.InitDev, new byte[4], null);
+			for (int i = 100; i > 0; i--)
+			{
+				if (this.InitReceiveFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.InitResult;
+		}
+		public bool SetPara(DevPara para, byte[] CommPass)
+		{
+			this.DDevPara = para;
+			this.SendMessage(Command.SetDevPara, CommPass, null);
+			for (int i = 200; i > 0; i--)
+			{
+				if (this.DDevPara.ReceiveFlag)
+				{
+					break;
+				}
+				Thread.Sleep(10);
+			}
+			return this.DDevPara.Result;
+		}
+		public bool SetMode(byte para)
+		{
+			this.SendMessage(Command.SelectMode, new byte[4], para);
+			for (int i = 100; i > 0; i--)
+			{
+				if (this.SetModeFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			return this.SetModeFlag;
+		}
+		public bool UpdateFile(FileData data)
+		{
+			this.DFileData = data;
+			DateTime now = DateTime.Now;
+			this.SendMessage(Command.UploadFont, new byte[4], null);
+			for (int i = 100; i > 0; i--)
+			{
+				if (this.DFileData.ReceiveFlag)
+				{
+					break;
+				}
+				Thread.Sleep(20);
+			}
+			DateTime now2 = DateTime.Now;
+			Console.WriteLine("\r\n上传文件数据用时:" + now2.Subtract(now).TotalMilliseconds);
+			return this.DFileData.Result;
+		}
+		private byte[] Organize(Command comm, byte[] CommPass, object obj = null)
+		{
+			Packets packets = new Packets();
+			switch (comm)
+			{
+			case Command.GetInactiveDevs:
+				packets.CommandWord = new byte[]
+				{
+					1,
+					0
+				};
+				break;
+			case Command.ActiveDev:
+				packets.CommandWord = new byte[]
+				{
+					2,
+					0
+				};
+				packets.Data = Encryption.Encry(ArrayHelper.SerialNoToHexArray(this.SerialNo));
+				break;
+			case Command.GetActivedDevs:
+				packets.CommandWord = new byte[]
+				{
+					3,
+					0
+				};
+				break;
+			case Command.InitDev:
+				packets.CommandWord = new byte[]
+				{
+					4,
+					0
+				};
+				packets.Data = null;
+				break;
+			case Command.SetDevPara:
+				packets.CommandWord = new byte[]
+				{
+					5,
+					0
+				};
+				packets.Data = this.DDevPara.ToArray();
+				break;
+			case Command.UploadFont:
+				packets.CommandWord = new byte[]
+				{
+					6,
+					0
+				};
+				packets.Data = this.DFileData.ToArray();
+				break;
+			case Command.GetPointer:
+				packets.CommandWord = new byte[]
+				{
+					8,
+					0
+				};
+				packets.Data = null;
+				break;
+			case Command.SetPointer:
+				packets.CommandWord = new byte[]
+				{
+					7,
+					0
+				};
+				packets.Data = this.DPointer.ToArray();
+				break;
+			case Command.QueryPointer:
+				packets.CommandWord = new byte[]
+				{
+					9,
+					0
+				};
+				packets.Data = null;
+				break;
+			case Command.SelectMode:
+				packets.CommandWord = new byte[]
+				{
+					10,
+					0
+				};
+				packets.Data = new byte[]
+				{
+					(byte)obj
+				};
+				break;
+			}
+			packets.Header = new byte[]
+			{
+				72,
+				80,
+				84,
+				207,
+				251,
+				183,
+				209,
+				207,
+				194,
+				208,
+				208
+			};
+			packets.CommPass = CommPass;
+			packets.MAC = this.MAC;
+			byte[] result = packets.ToArray();
+			result = DES.EncryptPacket(packets);
+			return result;
+		}
+		private void Analyze(Packets packet)
+		{
+			if (!ArrayHelper.ISEquals(packet.MAC, this.MAC))
+			{
+				Console.WriteLine(string.Concat(new object[]
+				{
+					"【",
+					ArrayHelper.ArrayToMAC(this.MAC),
+					"】收到",
+					ArrayHelper.ArrayToMAC(packet.MAC),
+					"数据，不做处理！!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!"
+				}));
+				return;
+			}
+			Command command = (Command)ArrayHelper.bytesToInt(packet.CommandWord);
+			switch (command)
+			{
+			case Command.GetInactiveDevs:
+				break;
+			case Command.ActiveDev:
+				if (packet.Data[0] == 0)
+				{
+					this.ActiveResult = true;
+				}
+				else
+				{
+					this.ActiveResult = false;
+				}
+				this.ActiveReceiveFlag = true;
+				break;
+			default:
+				switch (command)
+				{
+				case Command.InitDev:
+					if (packet.Data[0] == 0)
+					{
+						this.InitResult = true;
+					}
+					else
+					{
+						this.InitResult = false;
+					}
+					this.InitReceiveFlag = true;
+					return;
+				case Command.SetDevPara:
+					if (packet.Data[0] == 0)
+					{
+						this.DDevPara.Result = true;
+					}
+					else
+					{
+						this.DDevPara.Result = false;
+					}
+					this.DDevPara.ReceiveFlag = true;
+					return;
+				case Command.UploadFont:
+					if (ArrayHelper.Compare(packet.Data, this.DFileData.Index))
+					{
+						this.DFileData.Result = true;
+					}
+					else
+					{
+						this.DFileData.Result = false;
+					}
+					this.DFileData.ReceiveFlag = true;
+					return;
+				case Command.GetPointer:
+					this.DPointer = new BrinoRia.data.DataPointer();
+					this.DPointer.Init(packet.Data);
+					return;
+				case Command.SetPointer:
+					if (packet.Data.Length == 1 && packet.Data[0] == 0)
+					{
+						this.PointResult = true;
+					}
+					else
+					{
+						this.PointResult = false;
+					}
+					this.PointFlag = true;
+					return;
+				case Command.QueryPointer:
+					if (packet.Data.Length == 1 && packet.Data[0] == 0)
+					{
+						this.PointResult = true;
+					}
+					else
+					{
+						this.PointResult = false;
+					}
+					this.PointFlag = true;
+					return;
+				case Command.SelectMode:
+					if (packet.Data.Length == 1 && packet.Data[0] == 0)
+					{
+						this.SetModeFlag = true;
+					}
+					else
+					{
+						this.SetModeFlag = false;
+					}
+					break;
+				}
+				break;
+			}
+		}
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+		protected virtual void Dispose(bool disposing)
+		{
+			if (!this.disposed)
+			{
+				if (this._ServerSocket != null)
+				{
+					if (this._ServerSocket.Connected)
+					{
+						this._ServerSocket.Disconnect(false);
+					}
+					this._ServerSocket.Close();
+					this._ServerSocket.Dispose();
+					this._ServerSocket = null;
+					this.disposed = true;
+				}
+				if (this.RevTask != null)
+				{
+					this.RevTask.Abort();
+				}
+			}
+		}
+		~BrinoRiaInfo()
+		{
+			this.Dispose(false);
+		}
+	}
+}
