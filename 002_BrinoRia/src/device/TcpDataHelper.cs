@@ -16,12 +16,15 @@ namespace BrinoRia.device
             // Field initializers run before this body, so _Port is already 9530 when the broadcast
             // endpoint is built.
             _ServerIPEndPoint = new IPEndPoint(IPAddress.Broadcast, _Port);
+            // BRINORIA_ADDRESS, when set, points the end point at that one host instead.
+            string address = Environment.GetEnvironmentVariable("BRINORIA_ADDRESS");
+            if (!string.IsNullOrEmpty(address)) _ServerIPEndPoint = new IPEndPoint(IPAddress.Parse(address), _Port);
             _ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             // Sending to IPAddress.Broadcast fails unless the Broadcast option is set first.
             _ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
-            // The receive loop never exits, so the thread keeps running for the life of the
-            // process.
+            // The receive loop never exits; as a background thread it ends with the process.
             RevTask = new Thread(() => ReceiveUDPWork(_ServerSocket));
+            RevTask.IsBackground = true;
             RevTask.Start();
         }
         private byte[] recData;
