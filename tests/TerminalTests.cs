@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Alvirio.Tools;
 using BrinoRia;
 using BrinoRia.data;
 using BrinoRia.device;
@@ -32,6 +33,14 @@ namespace Tests
         {
             Bus.Terminals.ForEach(t => t.Activated = true);
             return _Device ?? (_Device = Searcher.GetActiveDevices(new byte[4]).First());
+        }
+
+        /// <summary>
+        /// The stand-in's state of the terminal that Device() talks to.
+        /// </summary>
+        public Terminal Terminal()
+        {
+            return Bus.Terminals.Single(t => ArrayHelper.ArrayToMAC(t.MAC) == Device().SMAC);
         }
     }
 
@@ -86,7 +95,7 @@ namespace Tests
         public void UpdateFileIsAnsweredWithTheChunkIndex()
         {
             Assert.True(_Fixture.Device().UpdateFile(new FileData(1, 258, new byte[] { 1, 2, 3 })));
-            Assert.Equal(new byte[] { 1, 2 }, _Fixture.Bus.Terminals[0].Chunks.Last().Index);
+            Assert.Equal(new byte[] { 1, 2 }, _Fixture.Terminal().Chunks.Last().Index);
         }
 
         [Fact]
@@ -102,10 +111,10 @@ namespace Tests
         [Fact]
         public void InitResetsTheParameters()
         {
-            var device = _Fixture.Device();
-            _Fixture.Bus.Terminals[0].Para.DevName = "old";
-            Assert.True(device.Init());
-            Assert.Equal("  ", _Fixture.Bus.Terminals[0].Para.DevName);
+            var terminal = _Fixture.Terminal();
+            terminal.Para.DevName = "old";
+            Assert.True(_Fixture.Device().Init());
+            Assert.Equal("  ", terminal.Para.DevName);
         }
 
         [Fact]
