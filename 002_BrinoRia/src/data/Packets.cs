@@ -78,6 +78,7 @@ namespace BrinoRia.data
         {
             int i = 0;
             Header = ArrayHelper.SubByte(arr, i, 11);
+            // The 2 length bytes are skipped: DataLength is derived from the fields read here.
             i += 11 + 2;
             MAC = ArrayHelper.SubByte(arr, i, 6);
             i += 6;
