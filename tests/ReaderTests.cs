@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using CardReader;
 using Stubs;
 using Xunit;
@@ -36,6 +37,13 @@ namespace Tests
         public void ReadsTheSerialNumber()
         {
             Assert.Equal(0x8A3F5C21u, _Reader.ReadSN());
+        }
+
+        [Fact]
+        public void TwoCallersAtOnceEachReadTheSerialNumber()
+        {
+            var serials = Task.WhenAll(Enumerable.Range(0, 2).Select(i => Task.Factory.StartNew(() => _Reader.ReadSN(), TaskCreationOptions.LongRunning))).Result;
+            Assert.All(serials, s => Assert.Equal(0x8A3F5C21u, s));
         }
 
         [Fact]

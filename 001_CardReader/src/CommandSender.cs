@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using NLog;
 
@@ -95,8 +96,7 @@ namespace CardReader
             if (Instances.ContainsKey(port))
                 return Instances[port];
             var instance = new CommandSender(port);
-            Instances.TryAdd(port, instance);
-            return instance;
+            return Instances.GetOrAdd(port, instance);
         }
          
 
@@ -123,9 +123,10 @@ namespace CardReader
         }
 
         /// <summary>
-        /// 发送命令并读取响应。
+        /// 发送命令并读取响应。Calls are taken one at a time, as they share the port and buffer.
         /// </summary>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] Send(byte[] requestData)
         {
             try
