@@ -13,7 +13,7 @@ namespace Tests
     {
         private static readonly byte[] Uplink = { (byte)'H', (byte)'P', (byte)'T', 0xCF, 0xFB, 0xB7, 0xD1, 0xC9, 0xCF, 0xD0, 0xD0 };
 
-        private static Packets Reply(byte[] data)
+        internal static Packets Reply(byte[] data)
         {
             return new Packets
             {
@@ -76,7 +76,7 @@ namespace Tests
         public void AesMatchesEcbPkcs7()
         {
             Assert.Equal("8F3B5DA050FF06129DC9F43B1C0AEDCB", DES.AesEncrypt("card 10086", "0123456789abcdef"));
-            Assert.Equal("card 10086", DES.AesDecrypt("jztdoFD/BhKdyfQ7HArtyw==", "0123456789abcdef"));
+            Assert.Equal("card 10086", DES.AesDecrypt("8F3B5DA050FF06129DC9F43B1C0AEDCB", "0123456789abcdef"));
         }
 
         [Fact]

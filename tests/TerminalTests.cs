@@ -4,6 +4,7 @@ using Alvirio.Tools;
 using BrinoRia;
 using BrinoRia.data;
 using BrinoRia.device;
+using BrinoRia.tools;
 using Stubs;
 using Xunit;
 
@@ -115,6 +116,32 @@ namespace Tests
             terminal.Para.DevName = "old";
             Assert.True(_Fixture.Device().Init());
             Assert.Equal("  ", terminal.Para.DevName);
+        }
+
+        /// <summary>
+        /// An encrypted reply to the device 01-02-03-04-05-06 with the given command word and data.
+        /// </summary>
+        private static byte[] Answer(byte command, params byte[] data)
+        {
+            var packet = PacketTests.Reply(data);
+            packet.CommandWord = new byte[] { command, 0 };
+            packet.ToArray();
+            return DES.EncryptPacket(packet);
+        }
+
+        [Fact]
+        public void SerialReplyOfTwoPacketsAndUnansweredSetMode()
+        {
+            byte[] reply = null;
+            new PseudoTerminal(10).Serve(request => DES.DecryptPacket(request) == null ? null : reply);
+            var device = new BrinoRiaInfo("20-26-12-00-00-09", "01-02-03-04-05-06", 1, 10);
+            reply = Answer(8, new DataPointer(300, 70000).ToArray()).Concat(Answer(7, 0)).ToArray();
+            Assert.True(device.SetPointer(1, 2));
+            Assert.Equal((300u, 70000u), (device.DPointer.PrePointer, device.DPointer.SePointer));
+            reply = Answer(10, 0);
+            Assert.True(device.SetMode(1));
+            reply = new byte[0];
+            Assert.False(device.SetMode(1));
         }
 
         [Fact]

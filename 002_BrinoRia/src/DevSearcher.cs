@@ -56,7 +56,7 @@ namespace BrinoRia
         {
             if (ipAddress.Equals("255.255.255.255"))
             {
-                _ServerIPEndPoint = new IPEndPoint(IPAddress.Broadcast, _Port);
+                _ServerIPEndPoint = new IPEndPoint(IPAddress.Broadcast, port);
 
                 _ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 _ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
@@ -121,8 +121,9 @@ namespace BrinoRia
 
                     return true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                 }
             }
             return false;
@@ -231,7 +232,7 @@ namespace BrinoRia
                         {
                             continue;
                         }
-                        datas.Add(arr);
+                        datas.Add(arr.Take(len).ToArray());
                         continue;
                     }
                     else

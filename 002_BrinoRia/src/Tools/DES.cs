@@ -27,7 +27,7 @@ namespace BrinoRia.tools
         public static string AesDecrypt(string str, string key)
         {
             if (string.IsNullOrEmpty(str)) return null;
-            var toEncryptArray = System.Convert.FromBase64String(str);
+            var toEncryptArray = System.Convert.FromHexString(str);
 
             var rm = new System.Security.Cryptography.RijndaelManaged
             {
@@ -68,6 +68,7 @@ namespace BrinoRia.tools
             catch (System.Exception e)
             {
                 System.Console.WriteLine(e.Message);
+                throw;
             }
             cStream.Close();
             mStream.Close();

@@ -37,13 +37,13 @@ namespace BrinoRia.Tools
         /// <returns></returns>
         public static byte Hex_PassWord(byte hex)
         {
-            byte i = 0;
+            int i = 0;
             byte t = 0;
-            for (i = 0; i < 0xff; i++)
+            for (i = 0; i <= 0xff; i++)
             {
                 if (hex == USART_PASSWORD_TABLE[i])
                 {
-                    t = i;
+                    t = (byte)i;
                     break;
                 }
             }

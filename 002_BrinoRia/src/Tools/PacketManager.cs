@@ -86,7 +86,7 @@ namespace BrinoRia.tools
             //通信协议报头
             byte[] headerBytes = new byte[11] { (byte)'H', (byte)'P', (byte)'T' , 0xCF, 0xFB, 0xB7, 0xD1, 0xC9, 0xCF, 0xD0, 0xD0 };//数据头
             if (sourseArray.Length < 11) return -1;
-            for (int i = 0; i < sourseArray.Length - 11; i++)
+            for (int i = 0; i <= sourseArray.Length - 11; i++)
             {
                 for (int j = 0; j < 11; j++)
                 {

@@ -248,8 +248,9 @@ namespace BrinoRia.device
 					}
 					this.DividedIntoPackets(message);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					Console.WriteLine(ex.Message);
 				}
 			}
 		}
@@ -291,7 +292,7 @@ namespace BrinoRia.device
 			{
 				byte[] array = ArrayHelper.SubByte(data, num, num2 - num);
 				Packets packets = DES.DecryptPacket(array);
-				if (packets.CheckCRC32())
+				if (packets != null && packets.CheckCRC32())
 				{
 					packetList.Add(packets);
 					return;
@@ -301,9 +302,9 @@ namespace BrinoRia.device
 			}
 			else
 			{
-				byte[] array2 = ArrayHelper.SubByte(data, num, num3 - num);
+				byte[] array2 = ArrayHelper.SubByte(data, num, num3 + 11);
 				Packets packets2 = DES.DecryptPacket(array2);
-				if (packets2.CheckCRC32())
+				if (packets2 != null && packets2.CheckCRC32())
 				{
 					packetList.Add(packets2);
 				}
@@ -311,7 +312,7 @@ namespace BrinoRia.device
 				{
 					Console.WriteLine("\r\n----------------------校验不通过!-------------------------");
 				}
-				data = ArrayHelper.SubByte(data, num3, num2 - num3);
+				data = ArrayHelper.SubByte(data, num + 11 + num3, num2 - num - 11 - num3);
 				this.ArrayToPacketList(packetList, data);
 				return;
 			}
@@ -336,7 +337,7 @@ namespace BrinoRia.device
 			{
 				return -1;
 			}
-			for (int i = 0; i < sourseArray.Length - 11; i++)
+			for (int i = 0; i <= sourseArray.Length - 11; i++)
 			{
 				for (int j = 0; j < 11; j++)
 				{
@@ -443,6 +444,7 @@ namespace BrinoRia.device
 		}
 		public bool SetMode(byte para)
 		{
+			this.SetModeFlag = false;
 			this.SendMessage(Command.SelectMode, new byte[4], para);
 			for (int i = 100; i > 0; i--)
 			{
@@ -702,12 +704,12 @@ namespace BrinoRia.device
 					this._ServerSocket.Close();
 					this._ServerSocket.Dispose();
 					this._ServerSocket = null;
-					this.disposed = true;
 				}
 				if (this.RevTask != null)
 				{
 					this.RevTask.Abort();
 				}
+				this.disposed = true;
 			}
 		}
 		~BrinoRiaInfo()

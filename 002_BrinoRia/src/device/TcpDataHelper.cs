@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace BrinoRia.device
@@ -65,8 +66,10 @@ namespace BrinoRia.device
         private Thread RevTask = null;
         /// <summary>
         /// Returns the first non-empty datagram that arrives after sending, or null on timeout,
-        /// null input or any exception. obj is not used.
+        /// null input or any exception. obj is not used. Calls are taken one at a time, as they share
+        /// one reply field.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] SendMessage(byte[] sendData,object obj=null)
         {
             if (_ServerSocket != null && _ServerIPEndPoint != null && sendData != null)
@@ -114,10 +117,10 @@ namespace BrinoRia.device
                     if (sclient.Available > 0)
                     {
                         // The buffer is sized to the bytes pending now, so a whole datagram is
-                        // read in one call.
+                        // read in one call; only the len bytes read are kept.
                         var receiveBytes = new byte[sclient.Available];
                         int len = sclient.ReceiveFrom(receiveBytes, ref repRemoteEP);
-                        if (len > 0) { recData = receiveBytes; }
+                        if (len > 0) { recData = receiveBytes.Take(len).ToArray(); }
                         else { Thread.Sleep(2); }
                     }
                     else
