@@ -232,7 +232,7 @@ namespace BrinoRia
                         {
                             continue;
                         }
-                        datas.Add(arr.Take(len).ToArray());
+                        datas.Add(ArrayHelper.SubByte(arr, 0, len));
                         continue;
                     }
                     else
