@@ -30,7 +30,7 @@ namespace BrinoRia.device
 		private int _comPort;
 		private DevPara _DDevPara;
 		private FileData dFileData;
-		private BrinoRia.data.DataPointer dPointer;
+		private DataPointer dPointer;
 		private Thread RevTask;
 		private bool disposed;
 		private bool ActiveReceiveFlag
@@ -151,7 +151,7 @@ namespace BrinoRia.device
 				this.dFileData = value;
 			}
 		}
-		public BrinoRia.data.DataPointer DPointer
+		public DataPointer DPointer
 		{
 			get
 			{
@@ -267,34 +267,34 @@ namespace BrinoRia.device
 			}
 			try
 			{
-				foreach (Packets current in list)
+				foreach (Packets packet in list)
 				{
-					this.Analyze(current);
+					this.Analyze(packet);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Console.WriteLine("处理数据包时出错:" + ex2.Message);
+				Console.WriteLine("处理数据包时出错:" + ex.Message);
 			}
 		}
 		private void ArrayToPacketList(List<Packets> packetList, byte[] data)
 		{
-			int num = this.FirstHeaderOf(data);
-			if (num == -1)
+			int first = this.FirstHeaderOf(data);
+			if (first == -1)
 			{
 				Console.WriteLine("\r\n----------------------接收的数据包错误:找不到第一个包头位置！---------------------");
 				return;
 			}
-			int num2 = data.Length;
-			byte[] sourseArray = ArrayHelper.SubByte(data, num + 11, num2 - num - 11);
-			int num3 = this.FirstHeaderOf(sourseArray);
-			if (num3 == -1)
+			int length = data.Length;
+			byte[] rest = ArrayHelper.SubByte(data, first + 11, length - first - 11);
+			int second = this.FirstHeaderOf(rest);
+			if (second == -1)
 			{
-				byte[] array = ArrayHelper.SubByte(data, num, num2 - num);
-				Packets packets = DES.DecryptPacket(array);
-				if (packets != null && packets.CheckCRC32())
+				byte[] arr = ArrayHelper.SubByte(data, first, length - first);
+				Packets pk = DES.DecryptPacket(arr);
+				if (pk != null && pk.CheckCRC32())
 				{
-					packetList.Add(packets);
+					packetList.Add(pk);
 					return;
 				}
 				Console.WriteLine("\r\n----------------------校验不通过!-------------------------");
@@ -302,24 +302,24 @@ namespace BrinoRia.device
 			}
 			else
 			{
-				byte[] array2 = ArrayHelper.SubByte(data, num, num3 + 11);
-				Packets packets2 = DES.DecryptPacket(array2);
-				if (packets2 != null && packets2.CheckCRC32())
+				byte[] arr = ArrayHelper.SubByte(data, first, second + 11);
+				Packets pk = DES.DecryptPacket(arr);
+				if (pk != null && pk.CheckCRC32())
 				{
-					packetList.Add(packets2);
+					packetList.Add(pk);
 				}
 				else
 				{
 					Console.WriteLine("\r\n----------------------校验不通过!-------------------------");
 				}
-				data = ArrayHelper.SubByte(data, num + 11 + num3, num2 - num - 11 - num3);
+				data = ArrayHelper.SubByte(data, first + 11 + second, length - first - 11 - second);
 				this.ArrayToPacketList(packetList, data);
 				return;
 			}
 		}
 		private int FirstHeaderOf(byte[] sourseArray)
 		{
-			byte[] array = new byte[]
+			byte[] headerBytes = new byte[]
 			{
 				72,
 				80,
@@ -341,7 +341,7 @@ namespace BrinoRia.device
 			{
 				for (int j = 0; j < 11; j++)
 				{
-					if (sourseArray[i + j] != array[j])
+					if (sourseArray[i + j] != headerBytes[j])
 					{
 						break;
 					}
@@ -353,7 +353,7 @@ namespace BrinoRia.device
 			}
 			return -1;
 		}
-		public BrinoRia.data.DataPointer GetPointer()
+		public DataPointer GetPointer()
 		{
 			this.DPointer = null;
 			this.SendMessage(Command.GetPointer, new byte[4], null);
@@ -369,7 +369,7 @@ namespace BrinoRia.device
 		}
 		public bool SetPointer(uint pointer1, uint pointer2)
 		{
-			this.DPointer = new BrinoRia.data.DataPointer(pointer1, pointer2);
+			this.DPointer = new DataPointer(pointer1, pointer2);
 			this.PointFlag = false;
 			this.PointResult = false;
 			this.SendMessage(Command.SetPointer, new byte[4], null);
@@ -459,7 +459,7 @@ namespace BrinoRia.device
 		public bool UpdateFile(FileData data)
 		{
 			this.DFileData = data;
-			DateTime now = DateTime.Now;
+			DateTime start = DateTime.Now;
 			this.SendMessage(Command.UploadFont, new byte[4], null);
 			for (int i = 100; i > 0; i--)
 			{
@@ -469,8 +469,8 @@ namespace BrinoRia.device
 				}
 				Thread.Sleep(20);
 			}
-			DateTime now2 = DateTime.Now;
-			Console.WriteLine("\r\n上传文件数据用时:" + now2.Subtract(now).TotalMilliseconds);
+			DateTime end = DateTime.Now;
+			Console.WriteLine("\r\n上传文件数据用时:" + end.Subtract(start).TotalMilliseconds);
 			return this.DFileData.Result;
 		}
 		private byte[] Organize(Command comm, byte[] CommPass, object obj = null)
@@ -584,14 +584,8 @@ namespace BrinoRia.device
 		{
 			if (!ArrayHelper.ISEquals(packet.MAC, this.MAC))
 			{
-				Console.WriteLine(string.Concat(new object[]
-				{
-					"【",
-					ArrayHelper.ArrayToMAC(this.MAC),
-					"】收到",
-					ArrayHelper.ArrayToMAC(packet.MAC),
-					"数据，不做处理！!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!"
-				}));
+				Console.WriteLine("【" + ArrayHelper.ArrayToMAC(this.MAC) + "】收到" + ArrayHelper.ArrayToMAC(packet.MAC)
+					+ "数据，不做处理！!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 				return;
 			}
 			Command command = (Command)ArrayHelper.bytesToInt(packet.CommandWord);
@@ -647,7 +641,7 @@ namespace BrinoRia.device
 					this.DFileData.ReceiveFlag = true;
 					return;
 				case Command.GetPointer:
-					this.DPointer = new BrinoRia.data.DataPointer();
+					this.DPointer = new DataPointer();
 					this.DPointer.Init(packet.Data);
 					return;
 				case Command.SetPointer:
