@@ -70,13 +70,13 @@ namespace BrinoRia
 
         public event Action<string> Message;
 
-        private void OnMessage(string messgae)
+        private void OnMessage(string message)
         {
             if (this.Message == null) return;
             Task.Factory.StartNew(() => {
                 if (this.Message != null)
                 {
-                    this.Message(messgae);
+                    this.Message(message);
                 }
             });
         }
@@ -140,7 +140,7 @@ namespace BrinoRia
         private List<BrinoRiaInfo> AnalyzePackets(List<Packets> packets, Command command)
         {
             //设备列表为用
-            List<BrinoRiaInfo> _listDevs = new List<BrinoRiaInfo>();
+            List<BrinoRiaInfo> listDevs = new List<BrinoRiaInfo>();
 
             switch (command)
             {
@@ -156,7 +156,7 @@ namespace BrinoRia
                             String smac = ArrayHelper.ArrayToMAC(pk.MAC);
 
                            BrinoRiaInfo DevInfo = new BrinoRiaInfo(mac, smac);
-                           _listDevs.Add(DevInfo);
+                           listDevs.Add(DevInfo);
                         }
                         catch (Exception ex)
                         {
@@ -180,7 +180,7 @@ namespace BrinoRia
 
                             //添加设备
                             BrinoRiaInfo DevInfo = new BrinoRiaInfo(dPara);
-                            _listDevs.Add(DevInfo);
+                            listDevs.Add(DevInfo);
                         }
                         catch (Exception ex)
                         {
@@ -200,7 +200,7 @@ namespace BrinoRia
                     break;
             }
 
-            return _listDevs;
+            return listDevs;
         }
         /// <summary>
         /// 接收sclient网卡接收到的信息
@@ -432,16 +432,16 @@ namespace BrinoRia
 
         private void AddDevice(DevPara dPara)
         {
-            bool bl = true;
+            bool isNew = true;
             foreach (BrinoRiaInfo dev in _DevList)
             {
                 if (dPara.Mac.Equals(dev.SMAC))//检查是否有重复的mac地址
                 {
-                    bl = false;
+                    isNew = false;
                     break;
                 }
             }
-            if (bl)
+            if (isNew)
             {
                 BrinoRiaInfo dev = new BrinoRiaInfo(dPara);
                 _DevList.Add(dev);

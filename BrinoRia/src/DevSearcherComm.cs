@@ -241,16 +241,16 @@ namespace BrinoRia
         /// <param name="dPara"></param>
         private void AddDevice(DevPara dPara)
         {
-            bool isHaveSameItem = true;
+            bool isNew = true;
             foreach (var item in _DevList)
             {
                 if (dPara.Mac.Equals(item.SMAC))
                 {
-                    isHaveSameItem = false;
+                    isNew = false;
                     break;
                 }
             }
-            if (isHaveSameItem)
+            if (isNew)
             {
                 BrinoRiaInfo devInfo = new BrinoRiaInfo(dPara);
                 _DevList.Add(devInfo);

@@ -8,7 +8,7 @@ namespace CardReader
 {
     public class CRC
     {
-        private static readonly object InstanceLoick = new Object();
+        private static readonly object InstanceLock = new Object();
 
         private const uint DwPolynomial = 0x04C11DB7; /* 公共的32 位反射比率 */
 
@@ -94,7 +94,7 @@ namespace CardReader
                 return value as byte[];
             }
 
-            lock (InstanceLoick)
+            lock (InstanceLock)
             {
                 var crcBuff = CalSendBufCRC(input.ToArray());
                 // CRC bytes are reversed from BitConverter's order before being returned.

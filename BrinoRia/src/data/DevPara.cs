@@ -205,7 +205,7 @@ namespace BrinoRia.data
             get { return iPAddress; }
             set { iPAddress = value; }
         }
-        private byte[] BIPAdderss
+        private byte[] BIPAddress
         {
             get
             {
@@ -538,7 +538,7 @@ namespace BrinoRia.data
             list.AddRange(BSectorNo);
             list.AddRange(BOffLineModel);
             list.AddRange(BOffLineLimit);
-            list.AddRange(BIPAdderss);
+            list.AddRange(BIPAddress);
             list.AddRange(BSubnetMask);
             list.AddRange(BGateWay);
             list.AddRange(BDNS);

@@ -31,7 +31,7 @@ namespace BrinoRia.device
 		private DevPara _DDevPara;
 		private FileData dFileData;
 		private DataPointer dPointer;
-		private Thread RevTask;
+		private Thread ReceiveThread;
 		private bool disposed;
 		private bool ActiveReceiveFlag
 		{
@@ -181,7 +181,7 @@ namespace BrinoRia.device
 			this.SerialNo = string.Empty;
 			this._ctype = 0;
 			this._comPort = 0;
-			this.RevTask = null;
+			this.ReceiveThread = null;
 			this.disposed = false;
 			this.MAC = ArrayHelper.MacToHexArray(mac);
 			this.SerialNo = _serial;
@@ -196,7 +196,7 @@ namespace BrinoRia.device
 			this.SerialNo = string.Empty;
 			this._ctype = 0;
 			this._comPort = 0;
-			this.RevTask = null;
+			this.ReceiveThread = null;
 			this.disposed = false;
 			this.MAC = ArrayHelper.MacToHexArray(mac);
 			this.SerialNo = _serial;
@@ -209,7 +209,7 @@ namespace BrinoRia.device
 			this.SerialNo = string.Empty;
 			this._ctype = 0;
 			this._comPort = 0;
-			this.RevTask = null;
+			this.ReceiveThread = null;
 			this.disposed = false;
 			this.MAC = ArrayHelper.MacToHexArray(para.Mac);
 			this.DDevPara = para;
@@ -222,7 +222,7 @@ namespace BrinoRia.device
 			this.SerialNo = string.Empty;
 			this._ctype = 0;
 			this._comPort = 0;
-			this.RevTask = null;
+			this.ReceiveThread = null;
 			this.disposed = false;
 			this.MAC = ArrayHelper.MacToHexArray(para.Mac);
 			this.DDevPara = para;
@@ -699,9 +699,9 @@ namespace BrinoRia.device
 					this._ServerSocket.Dispose();
 					this._ServerSocket = null;
 				}
-				if (this.RevTask != null)
+				if (this.ReceiveThread != null)
 				{
-					this.RevTask.Abort();
+					this.ReceiveThread.Abort();
 				}
 				this.disposed = true;
 			}

@@ -24,9 +24,9 @@ namespace BrinoRia.device
             // Sending to IPAddress.Broadcast fails unless the Broadcast option is set first.
             _ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
             // The receive loop never exits; as a background thread it ends with the process.
-            RevTask = new Thread(() => ReceiveUDPWork(_ServerSocket));
-            RevTask.IsBackground = true;
-            RevTask.Start();
+            ReceiveThread = new Thread(() => ReceiveUDPWork(_ServerSocket));
+            ReceiveThread.IsBackground = true;
+            ReceiveThread.Start();
         }
         private byte[] recData;
         private static TcpDataHelper tcpDataHelper;
@@ -63,7 +63,7 @@ namespace BrinoRia.device
         /// <summary>
         /// 客户端连接线程
         /// </summary>
-        private Thread RevTask = null;
+        private Thread ReceiveThread = null;
         /// <summary>
         /// Returns the first non-empty datagram that arrives after sending, or null on timeout,
         /// null input or any exception. obj is not used. Calls are taken one at a time, as they share
