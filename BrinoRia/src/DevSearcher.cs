@@ -211,8 +211,7 @@ namespace BrinoRia
             String[] ad = IPManager.GetLocalIpv4();
             List<Byte[]> datas = new List<byte[]>();
 
-            IPEndPoint ipe = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint endPoint = ipe;
+            EndPoint endPoint = new IPEndPoint(IPAddress.Any, 0);
 
             int loop = 200;
             while (loop > 0)
@@ -367,11 +366,7 @@ namespace BrinoRia
 
             packets.CRC32 = packets.GetCRC32();
 
-            Byte[] newArr = packets.ToArray();
-
-            newArr = DES.EncryptPacket(packets);
-
-            return newArr;
+            return DES.EncryptPacket(packets);
         }
         #endregion
 

@@ -99,14 +99,14 @@ namespace BrinoRia
                     (byte)'H',
                     (byte)'P',
                     (byte)'T',
-                    (byte)0xCF,
-                    (byte)0xFB,
-                    (byte)0xB7,
-                    (byte)0xD1,
-                    (byte)0xCF,
-                    (byte)0xC2,
-                    (byte)0xD0,
-                    (byte)0xD0,
+                    0xCF,
+                    0xFB,
+                    0xB7,
+                    0xD1,
+                    0xCF,
+                    0xC2,
+                    0xD0,
+                    0xD0,
                 },
                 MAC = new byte[6],
                 CommPass = CommPass,
@@ -137,13 +137,7 @@ namespace BrinoRia
 
             }
             send.CRC32 = send.GetCRC32();
-            byte[] packet = send.ToArray();
-
-
-
-            packet = DES.EncryptPacket(send);
-
-            return packet;
+            return DES.EncryptPacket(send);
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace CardReader
 
             lock (InstanceLock)
             {
-                var crcBuff = CalSendBufCRC(input.ToArray());
+                var crcBuff = CalSendBufCRC(input);
                 // CRC bytes are reversed from BitConverter's order before being returned.
                 value = BitConverter.GetBytes(crcBuff).Reverse().ToArray();
                 // Add does not overwrite, so a racing thread's earlier entry stays while this call

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -139,14 +138,12 @@ namespace CardReader
                 // The event is signalled only after 1024 bytes arrive; a shorter reply is returned
                 // when the timeout ends.
                 _dataLength = 1024;
-                var sw = Stopwatch.StartNew();
 
                 _serialPort.Write(requestData, 0, requestData.Length);
 
                 // The result of the wait is not checked; when no reply arrives within the timeout,
                 // an empty array is returned.
                 _autoResetEvent.WaitOne(_readCardCommandTimeout);
-                sw.Stop();
                 // Only the bytes actually received are returned, so a 20-byte reply gives a
                 // 20-element array.
                 var result = _readBuffer.Take(_index).ToArray();

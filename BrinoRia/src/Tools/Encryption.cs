@@ -100,9 +100,7 @@ namespace BrinoRia.Tools
         /// <returns></returns>
         public static byte PassWord_Hex(byte password)
         {
-            byte t = 0;
-            t = Encryption.USART_PASSWORD_TABLE[password];
-            return (t);
+            return Encryption.USART_PASSWORD_TABLE[password];
         }
 
         /// <summary>
@@ -144,9 +142,9 @@ namespace BrinoRia.Tools
             packet.Init(arr);
             //字节总和
             byte[] arrayList = null;
-            arrayList = Alvirio.Tools.ArrayHelper.AddBytes(arrayList, packet.MAC);
-            arrayList = Alvirio.Tools.ArrayHelper.AddBytes(arrayList, packet.CommandWord);
-            arrayList = Alvirio.Tools.ArrayHelper.AddBytes(arrayList, packet.Data);
+            arrayList = ArrayHelper.AddBytes(arrayList, packet.MAC);
+            arrayList = ArrayHelper.AddBytes(arrayList, packet.CommandWord);
+            arrayList = ArrayHelper.AddBytes(arrayList, packet.Data);
             //每个字节根据编码表被替换
             var arrayConvert = Encryption.EncryConverse(arrayList);
 

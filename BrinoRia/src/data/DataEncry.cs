@@ -68,9 +68,6 @@ namespace BrinoRia.data
                 // object.
                 if (length > 0)
                 {
-                    ConvertData = new byte[length];
-                    // The array allocated on the line above is replaced straight away by the
-                    // result of SubByte.
                     ConvertData = ArrayHelper.SubByte(arr, i, length);
                     i += ConvertData.Length;
                 }

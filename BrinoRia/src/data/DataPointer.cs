@@ -59,10 +59,8 @@ namespace BrinoRia.data
              // null array throws.
              if (array.Length == 8) 
              { 
-                 // The value is read as signed and then cast back, so every 32-bit pattern comes
-                 // back unchanged.
-                 PrePointer = (uint)BitConverter.ToInt32(ArrayHelper.SubByte(array, 0, 4), 0); 
-                 SePointer = (uint)BitConverter.ToInt32(ArrayHelper.SubByte(array,4, 4), 0); 
+                 PrePointer = BitConverter.ToUInt32(ArrayHelper.SubByte(array, 0, 4), 0); 
+                 SePointer = BitConverter.ToUInt32(ArrayHelper.SubByte(array,4, 4), 0); 
              } 
         } 
   

@@ -107,8 +107,7 @@ namespace BrinoRia.device
         /// <param name="sclient"></param>
         private void ReceiveUDPWork(Socket sclient)
         {
-            IPEndPoint ipRep = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint repRemoteEP = (EndPoint)ipRep;
+            EndPoint repRemoteEP = new IPEndPoint(IPAddress.Any, 0);
             while (true)
             {
                 try
