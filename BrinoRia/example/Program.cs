@@ -1,4 +1,4 @@
-// Example: every terminal job, over UDP and over the serial port. Start the stand-in first (README).
+// Example: every terminal operation, over UDP and over the serial port. Start the stand-in first (README).
 using System;
 using System.Text;
 using BrinoRia;

@@ -1,4 +1,4 @@
-// Example: every card reader job through SerialCardReader. Start the stand-in first (README).
+// Example: every card reader operation through SerialCardReader. Start the stand-in first (README).
 using System;
 using System.Linq;
 using CardReader;
