@@ -110,14 +110,14 @@ namespace BrinoRia
         public bool SendMessage(Command comm, Byte[] CommPass)
         {
             //组装报文内容，（把各种报文解析过程进行函数再封装）
-            Byte[] da = Organize(comm, CommPass);
+            Byte[] data = Organize(comm, CommPass);
 
-            if (_ServerSocket != null && _ServerIPEndPoint != null && da != null)//判断下,socket服务器端不为空,要发送的endponit不为空，内容也正常
+            if (_ServerSocket != null && _ServerIPEndPoint != null && data != null)//判断下,socket服务器端不为空,要发送的endponit不为空，内容也正常
             {
                 try
                 {
                     //try catch下发送信息内容。
-                    _ServerSocket.SendTo(da, 0, da.Length, SocketFlags.None, _ServerIPEndPoint);
+                    _ServerSocket.SendTo(data, 0, data.Length, SocketFlags.None, _ServerIPEndPoint);
 
                     return true;
                 }
@@ -208,7 +208,7 @@ namespace BrinoRia
         /// <param name="sclient"></param>
         private List<Byte[]> ReceiveMsg(Socket sclient)
         {
-            String[] ad = IPManager.GetLocalIpv4();
+            String[] localIps = IPManager.GetLocalIpv4();
             List<Byte[]> datas = new List<byte[]>();
 
             EndPoint endPoint = new IPEndPoint(IPAddress.Any, 0);
@@ -226,8 +226,8 @@ namespace BrinoRia
                     int len = sclient.ReceiveFrom(arr, ref endPoint);
                     if (len > 0)
                     {
-                        String ss = endPoint.ToString().Split(new char[] { ':' })[0];
-                        if (ad != null && ad.Contains(ss))
+                        String ip = endPoint.ToString().Split(new char[] { ':' })[0];
+                        if (localIps != null && localIps.Contains(ip))
                         {
                             continue;
                         }

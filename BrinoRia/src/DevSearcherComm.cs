@@ -73,7 +73,6 @@ namespace BrinoRia
         /// <returns>活动的设备列表</returns>
         public List<BrinoRiaInfo> GetActiveDevices(byte[] CommPass)
         {
-            List<BrinoRiaInfo> devMac = new List<BrinoRiaInfo>();
             byte[] request_data = this.Organize(BrinoRia.command.Command.GetActivedDevs, CommPass);
 
             var content = new List<byte[]>();

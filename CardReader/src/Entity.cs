@@ -86,22 +86,22 @@ namespace CardReader
         {
             // Block1 is always checked, so an empty Block1 throws; Blocks 2 to 4 are checked only
             // when they hold data.
-            var b1 = Block1.CheckSum();
+            var result = Block1.CheckSum();
             if (Block2.Content.Count > 0)
             {
-                b1 = b1 && Block2.CheckSum();
+                result = result && Block2.CheckSum();
             }
 
             if (Block3.Content.Count > 0)
             {
-                b1 = b1 && Block3.CheckSum();
+                result = result && Block3.CheckSum();
             }
 
             if (Block4.Content.Count > 0)
             {
-                b1 = b1 && Block4.CheckSum();
+                result = result && Block4.CheckSum();
             }
-            return b1;
+            return result;
         }
         #region 方法
 

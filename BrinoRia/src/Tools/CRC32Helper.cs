@@ -10,12 +10,12 @@ namespace BrinoRia.Tools
             int DataBufferLength = ptr.Length;
             uint i, xbit, data;
             uint CRC32 = 0xFFFFFFFF;
-            uint bits = 0;
+            uint index = 0;
             while (DataBufferLength > 0)
             {
                 DataBufferLength--;
                 xbit = (uint)1 << 31;
-                data = ptr[bits++];
+                data = ptr[index++];
                 for (i = 0; i < 32; i++)
                 {
                     if ((CRC32 & 0x80000000) != 0)
@@ -36,7 +36,7 @@ namespace BrinoRia.Tools
         /// </summary>
         /// <param name="arr">读取的byte数组</param>
         /// <returns></returns>
-        public static uint[] ByteToUnit32(byte[] arr)
+        public static uint[] ByteToUInt32(byte[] arr)
         {
             if (arr == null) return null;
             var tempLength = (arr.Length % 4 == 0) ? arr.Length / 4 : arr.Length / 4 + 1;

@@ -53,12 +53,12 @@ namespace BrinoRia.tools
         public static byte[] DecryptECB(byte[] sourseArray, byte[] sKey)
         {
             var mStream = new System.IO.MemoryStream(sourseArray, 0, sourseArray.Length);
-            var tsdp = new System.Security.Cryptography.DESCryptoServiceProvider
+            var provider = new System.Security.Cryptography.DESCryptoServiceProvider
             {
                 Mode = System.Security.Cryptography.CipherMode.ECB,
                 Padding = System.Security.Cryptography.PaddingMode.None
             };
-            var cStream = new System.Security.Cryptography.CryptoStream(mStream, tsdp.CreateDecryptor(sKey, sKey), System.Security.Cryptography.CryptoStreamMode.Read);
+            var cStream = new System.Security.Cryptography.CryptoStream(mStream, provider.CreateDecryptor(sKey, sKey), System.Security.Cryptography.CryptoStreamMode.Read);
 
             var OutputArray = new byte[sourseArray.Length];
             try
@@ -86,13 +86,13 @@ namespace BrinoRia.tools
         public static byte[] EncryptECB(byte[] sourceArray, byte[] sKey)
         {
             var mStream = new System.IO.MemoryStream();
-            var tdsp = new System.Security.Cryptography.DESCryptoServiceProvider
+            var provider = new System.Security.Cryptography.DESCryptoServiceProvider
             {
                 Mode = System.Security.Cryptography.CipherMode.ECB,
                 Padding = System.Security.Cryptography.PaddingMode.None
             };
 
-            var cStream = new System.Security.Cryptography.CryptoStream(mStream, tdsp.CreateEncryptor(sKey, sKey), System.Security.Cryptography.CryptoStreamMode.Write);
+            var cStream = new System.Security.Cryptography.CryptoStream(mStream, provider.CreateEncryptor(sKey, sKey), System.Security.Cryptography.CryptoStreamMode.Write);
             cStream.Write(sourceArray, 0, sourceArray.Length);
             cStream.FlushFinalBlock();
             cStream.Close();

@@ -113,7 +113,7 @@ namespace BrinoRia.data
         /// </summary>
         public byte[] GetCRC32()
         {
-            return ArrayHelper.IntToBytes(CRC32Helper.Cal_CRC(CRC32Helper.ByteToUnit32(Body())), 4);
+            return ArrayHelper.IntToBytes(CRC32Helper.Cal_CRC(CRC32Helper.ByteToUInt32(Body())), 4);
         }
 
         /// <summary>

@@ -231,22 +231,22 @@ namespace BrinoRia.device
 		}
 		private void SendMessage(Command command, byte[] CommPass, object obj = null)
 		{
-			byte[] array = this.Organize(command, CommPass, obj);
-			if (array != null)
+			byte[] request = this.Organize(command, CommPass, obj);
+			if (request != null)
 			{
 				try
 				{
-					byte[] message;
+					byte[] reply;
 					if (this._ctype == 0)
 					{
-						message = TcpDataHelper.Instend().SendMessage(array, null);
+						reply = TcpDataHelper.Instend().SendMessage(request, null);
 					}
 					else
 					{
 						CommandSender instance = CommandSender.GetInstance(this._comPort);
-						message = instance.Send(array);
+						reply = instance.Send(request);
 					}
-					this.DividedIntoPackets(message);
+					this.DividedIntoPackets(reply);
 				}
 				catch (Exception ex)
 				{

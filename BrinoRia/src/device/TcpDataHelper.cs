@@ -81,8 +81,8 @@ namespace BrinoRia.device
                     recData = null;
                     _ServerSocket.SendTo(sendData, 0, sendData.Length, SocketFlags.None, _ServerIPEndPoint);
                     // 1000 polls of 20 ms give a wait of about 20 seconds.
-                    int num = 1000;
-                    while (num > 0) {
+                    int loop = 1000;
+                    while (loop > 0) {
                         // Any datagram from any sender counts as the reply. Nothing here matches
                         // it to the request.
                         if (recData != null && recData.Length > 0)
@@ -90,7 +90,7 @@ namespace BrinoRia.device
                             break;
                         }
                         Thread.Sleep(20);
-                        num--;
+                        loop--;
                     }
                     if (recData != null && recData.Length > 0) return recData;
                 }
